@@ -1,8 +1,5 @@
 using System;
-using System.Runtime.CompilerServices;
-using System.Runtime.Versioning;
 using System.Diagnostics;
-using System.Diagnostics.CodeAnalysis;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using System.IO;
