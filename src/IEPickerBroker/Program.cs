@@ -43,7 +43,7 @@ namespace IEPickerBroker
                     var rootDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Swiss Academic Software\Garvetro Picker\Hunters\");
                     foreach (var file in Directory.GetFiles(rootDir, "*.js"))
                     {
-                        File.Copy(file, System.IO.Path.Combine(dest, System.IO.Path.GetFileName(file)), true);
+                        File.Copy(file, Path.Combine(dest, Path.GetFileName(file)), true);
                     }
 
                     return;
